@@ -901,7 +901,7 @@ namespace BRADEDEX.Devices
                                     double currentHW = 1.0;
                                     try{
                                         currentHW = Convert.ToDouble(this.HardwareVersion.Substring(0,2))
-                                                     + (Convert.ToDouble(this.HardwareVersion.Substring(2, 2)) / 100);
+                                                     + (Convert.ToDouble(this.HardwareVersion.Substring(2, 2)) / 10);
                                     }catch{}
 
                                     foreach (Software soft in Country.Software)
