@@ -44,7 +44,7 @@ namespace BelmeTix.Tests
         [Fact]
         public void Writes_no_file_outside_the_application_directory()
         {
-            string root = TestSupport.NewDirectory();
+            string root = Directory.CreateDirectory(Path.Combine(TestSupport.NewDirectory(), "app")).FullName;
             using (ReleaseServer server = new ReleaseServer())
             {
                 string xml = Encoding.UTF8.GetString(server.Files["/BelmeTix/deployment.xml"]);
