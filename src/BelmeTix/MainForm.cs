@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using BRADEDEX.Deployment;
 using BRADEDEX.Devices;
 using BRADEDEX.UpdateInfo;
-using BRADEDEX.WinUSB;
 
 namespace BelmeTix
 {
@@ -150,13 +149,11 @@ namespace BelmeTix
                     string s_apnlist = FirmwareDirectoryFile("*.xml");
                     if (null == s_apnlist || !m_o_Live.SetAPNList(s_apnlist))
                     {
-                        ShowDeviceInformations();
                         OfferFirmware(STATE.application_detected);
                     }
                     break;
                 case STATE.err_no_APP_on_device:
                     m_o_Live.DeviceIsDamaged();
-                    ShowDeviceInformations();
                     OfferFirmware(STATE.err_no_APP_on_device);
                     break;
                 case STATE.bootloader_detected:
@@ -225,7 +222,6 @@ namespace BelmeTix
                         SetState(STATE.err_update_failed);
                         break;
                     }
-                    ShowDeviceInformations();
                     OfferFirmware(STATE.application_detected);
                     break;
                 case STATE.eraseAPP:
@@ -285,11 +281,12 @@ namespace BelmeTix
         }
 
         /// <summary>
-        /// Die Firmware anbieten, die zum Gerät passt
+        /// Geräteinformationen zeigen und die Firmware anbieten, die zum Gerät passt
         /// </summary>
         /// <param name="waitState">Zustand, in dem auf Update gewartet wird</param>
         private void OfferFirmware(STATE waitState)
         {
+            ShowDeviceInformations();
             string s_package = FirmwareDirectoryFile("*.zip");
             m_ao_Firmware = new Firmware[0];
             try
