@@ -243,7 +243,8 @@ namespace BelmeTix
 
         private void Deployment_UpdateComplete()
         {
-            if (m_o_DeploymentClient.restart_application) Application.Restart();
+            if (m_o_DeploymentClient.update_failed) NextState(STATE.no_download_available);
+            else if (m_o_DeploymentClient.restart_application) Application.Restart();
             else NextState(STATE.idle);
         }
 
@@ -292,7 +293,7 @@ namespace BelmeTix
             try
             {
                 if (null != s_package)
-                    m_ao_Firmware = m_o_Live.GetDownloadableFiles(s_package, Application.StartupPath + @"\tmp\");
+                    m_ao_Firmware = m_o_Live.GetDownloadableFiles(s_package, Application.StartupPath + @"\tmp");
             }
             catch (Exception ex)
             {

@@ -31,6 +31,7 @@ namespace BRADEDEX.Deployment
         private string _s_ApplicationRootDirectory;
         private string _s_downloadlink;
         private bool _b_restart_application;
+        private bool _b_update_failed;
 
         private DeploymentInfo _di_RequiredFiles;
         /// <summary>
@@ -55,6 +56,13 @@ namespace BRADEDEX.Deployment
         public bool restart_application
         {
             get { return _b_restart_application; }
+        }
+        /// <summary>
+        /// Gibt den Wert wider, ob beim letzten Update eine Datei nicht installiert werden konnte.
+        /// </summary>
+        public bool update_failed
+        {
+            get { return _b_update_failed; }
         }
 
         #region constructor
@@ -101,9 +109,11 @@ namespace BRADEDEX.Deployment
             }
             //XML-Datei in eine Instanz des File_Deployment_Struktur-Objekt einlesen
             XmlSerializer xml_s = new XmlSerializer(typeof(DeploymentInfo));
-            TextReader tr = new StreamReader(_s_ApplicationRootDirectory + @"\tmp\deployment.xml");
-            DeploymentInfo di = (DeploymentInfo)xml_s.Deserialize(tr);
-            tr.Close();
+            DeploymentInfo di;
+            using (TextReader tr = new StreamReader(_s_ApplicationRootDirectory + @"\tmp\deployment.xml"))
+            {
+                di = (DeploymentInfo)xml_s.Deserialize(tr);
+            }
             _di_RequiredFiles = di;
             File.Delete(_s_ApplicationRootDirectory + @"\tmp\deployment.xml");
             return di;
@@ -226,7 +236,19 @@ namespace BRADEDEX.Deployment
         private void WaitCallbackMethod(object data)
         {
             bool b_self_update = Convert.ToBoolean(data);
-            Update(b_self_update);
+            try
+            {
+                Update(b_self_update);
+            }
+            catch (Exception e_other)
+            {
+                Console.WriteLine("Could not update -> " + e_other.Message);
+                _b_update_failed = true;
+                if (UpdateComplete != null)
+                {
+                    UpdateComplete(this, new EventArgs());
+                }
+            }
         }
 
         /// <summary>
@@ -234,6 +256,7 @@ namespace BRADEDEX.Deployment
         /// </summary>
         public void Update(bool b_self_update)
         {
+            _b_update_failed = false;
             DeploymentInfo di = Get_DeploymentInfo();
 
             if (di.s_fileversion == "0.1")
@@ -288,24 +311,25 @@ namespace BRADEDEX.Deployment
                                 {
                                     File.Delete(_s_ApplicationRootDirectory + @"\tmp\" + requiredfile.s_name);
                                 }
-                                fd.ProgressChanged += new DownloadProgressHandler(fd_ProgressChanged);
                                 fd.Download(_s_ReleaseServer + "/" + _s_Productname + "/" + requiredfile.s_version + "/" + requiredfile.s_name, _s_ApplicationRootDirectory + @"\tmp\" + requiredfile.s_name);
-
+                                if (!CheckFileVersion(_s_ApplicationRootDirectory + @"\tmp\" + requiredfile.s_name, requiredfile.s_md5))
+                                {
+                                    throw new InvalidDataException("Md5 of the downloaded file is wrong");
+                                }
 
                                 if (!b_self_update)
                                 {
-                                    string extension = Path.GetExtension(requiredfile.s_name);
-                                    // löscht ALLE Dateien mit der gleichen Endung im Verzeichnis
-                                    foreach (string file in Directory.GetFiles(_s_ApplicationRootDirectory + requiredfile.s_location, "*" + extension))
-                                    {
-                                        File.Delete(file);
-                                    }
+                                    // löscht die alte Version der Datei
+                                    File.Delete(_s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name);
                                     File.Move(_s_ApplicationRootDirectory + @"\tmp\" + requiredfile.s_name, _s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name);
                                 }
                                 else
                                 {
                                     File.Delete(_s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name + "_");
-                                    File.Move(_s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name, _s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name + "_");
+                                    if (File.Exists(_s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name))
+                                    {
+                                        File.Move(_s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name, _s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name + "_");
+                                    }
                                     File.Move(_s_ApplicationRootDirectory + @"\tmp\" + requiredfile.s_name, _s_ApplicationRootDirectory + requiredfile.s_location + requiredfile.s_name);
                                 }
 
@@ -313,6 +337,7 @@ namespace BRADEDEX.Deployment
                             catch (Exception e_other)
                             {
                                 Console.WriteLine("Could not download file " + requiredfile.s_name + " ->" + e_other.Message);
+                                _b_update_failed = true;
                             }
                         }
                         else

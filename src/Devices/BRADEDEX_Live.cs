@@ -515,6 +515,7 @@ namespace BRADEDEX.Devices
                     address = (short)(pagenumber++ * PAGESIZE_EEPROM);
                     byte[] command = new byte[] { (byte)(address >> 8), (byte)(address & 0xFF), (byte)Math.Min(32767 - address, PAGESIZE_EEPROM) };
                     byte[] ret;
+                    count = 0;
                     do
                     {
                         ret = this.m_o_Application_Commander.SendCommand((byte)COMMAND.READ_APN, command);
@@ -625,6 +626,7 @@ namespace BRADEDEX.Devices
                     
                     Array.Copy(buffer, address, APN_Block, 3, amount);
 
+                    intCount = 0;
                     do
                     {
                         received = this.m_o_Application_Commander.SendCommand((byte)COMMAND.WRITE_APN, APN_Block);
@@ -642,7 +644,7 @@ namespace BRADEDEX.Devices
                         }
                     } while (intCount++ < 6);
                     
-                    if (received != null && received[CMD_INDEX]==(byte)COMMAND.WRITE_APN && received[STA_INDEX] == 0)
+                    if (received != null && received.Length != 0 && received[CMD_INDEX]==(byte)COMMAND.WRITE_APN && received[STA_INDEX] == 0)
                     {
                         result = true;
                     }
@@ -720,7 +722,7 @@ namespace BRADEDEX.Devices
             {
                 m_o_toBe                = new Memory_Location();
                 string strS19           = null;
-                StreamReader streamReader;
+                StreamReader streamReader = null;
 
                 Memory_Location curBlock = m_o_toBe;
                 try
@@ -765,6 +767,7 @@ namespace BRADEDEX.Devices
                 }
                 catch 
                 { 
+                    if (null != streamReader) streamReader.Close();
                     return false; 
                 }
 
@@ -942,7 +945,7 @@ namespace BRADEDEX.Devices
                                                         Array.Resize(ref this._ao_firmware, _ao_firmware.Length + 1);
                                                         // fill it
                                                         this._ao_firmware[this._ao_firmware.Length - 1] = new Firmware();
-                                                        this._ao_firmware[this._ao_firmware.Length - 1].Name = TempDirectory + firm.Name;
+                                                        this._ao_firmware[this._ao_firmware.Length - 1].Name = TempDirectory + "\\" + firm.Name;
                                                         this._ao_firmware[this._ao_firmware.Length - 1].Language = firm.Language;
                                                         this._ao_firmware[this._ao_firmware.Length - 1].MD5 = firm.MD5;
                                                         this._ao_firmware[this._ao_firmware.Length - 1].Comment = firm.Comment;

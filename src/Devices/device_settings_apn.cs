@@ -205,22 +205,24 @@ namespace BRADEDEX.Devices
 
         public static bool operator ==(SETTINGS_APN a, SETTINGS_APN b)
         {
+            if (ReferenceEquals(a, b)) return true;
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
             return ((a.PLMN == b.PLMN) && (a.APN == b.APN) && (a.USER == b.USER) && (a.PASS == b.PASS) && (a.AUTHENTICATIONTYPE == b.AUTHENTICATIONTYPE));
         }
 
         public static bool operator !=(SETTINGS_APN a, SETTINGS_APN b)
         {
-            return ((a.PLMN != b.PLMN) || (a.APN != b.APN) || (a.USER != b.USER) || (a.PASS != b.PASS) || (a.AUTHENTICATIONTYPE != b.AUTHENTICATIONTYPE));
+            return !(a == b);
         }
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return this == (obj as SETTINGS_APN);
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return String.Concat(PLMN, APN, USER, PASS, AUTHENTICATIONTYPE).GetHashCode();
         }
 
         public static List<SETTINGS_APN> DeSerialize(string Filename)

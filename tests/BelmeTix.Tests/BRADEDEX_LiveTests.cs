@@ -68,6 +68,7 @@ namespace BelmeTix.Tests
             Assert.True(SetAPNList(live, Path.Combine(RELEASE, "APNList.xml")) && live.GetDeviceInformations());
             Assert.Equal(new[] { "26201/internet.telekom/telekom/tm/", "26202/web.vodafone.de///", "26203/internet.eplus.de/eplus/gprs/PAP" },
                 live.APN_LIST.Select(a => a.PLMN + "/" + a.APN + "/" + a.USER + "/" + a.PASS + "/" + a.AUTHENTICATIONTYPE));
+            Assert.False(live.APN_LIST[0] == null);
         }
 
         [Fact]
@@ -103,10 +104,10 @@ namespace BelmeTix.Tests
 
             BRADEDEX_Live live = TestSupport.Connect("300001", 0x11, "0100");
             Assert.True(live.GetDeviceInformations());
-            Firmware[] offered = live.GetDownloadableFiles(Path.Combine(dir, "package.zip"), dir + @"\tmp\");
+            Firmware[] offered = live.GetDownloadableFiles(Path.Combine(dir, "package.zip"), dir + @"\tmp");
 
             Assert.Equal(new[] { "hw11.s19", "serial.s19", "downgrade.s19" }, offered.Select(f => Path.GetFileName(f.Name)));
-            Assert.Equal(new Firmware[0], live.GetDownloadableFiles(Path.Combine(dir, "none.zip"), dir + @"\tmp\"));
+            Assert.Equal(new Firmware[0], live.GetDownloadableFiles(Path.Combine(dir, "none.zip"), dir + @"\tmp"));
         }
 
         [Fact]
@@ -115,7 +116,7 @@ namespace BelmeTix.Tests
             string dir = TestSupport.NewDirectory();
             BRADEDEX_Live live = TestSupport.Connect("500001", 0x10, "0100");
             Assert.True(live.GetDeviceInformations());
-            Firmware update = live.GetDownloadableFiles(Path.Combine(RELEASE, "BRADEDEX_Live.zip"), dir + @"\tmp\").Single();
+            Firmware update = live.GetDownloadableFiles(Path.Combine(RELEASE, "BRADEDEX_Live.zip"), dir + @"\tmp").Single();
             Assert.True(live.ReadS19File(update.Name));
 
             ManualResetEvent bootloader = new ManualResetEvent(false);
@@ -140,7 +141,7 @@ namespace BelmeTix.Tests
             BRADEDEX_Live live = TestSupport.Connect("600001", 0x10, null);
             Assert.False(live.GetDeviceInformations());
             live.DeviceIsDamaged();
-            Firmware recovery = live.GetDownloadableFiles(Path.Combine(RELEASE, "BRADEDEX_Live.zip"), dir + @"\tmp\").Single(f => f.Name.EndsWith("Live_Recovery_0105.s19"));
+            Firmware recovery = live.GetDownloadableFiles(Path.Combine(RELEASE, "BRADEDEX_Live.zip"), dir + @"\tmp").Single(f => f.Name.EndsWith("Live_Recovery_0105.s19"));
             Assert.True(live.ReadS19File(recovery.Name));
             Assert.True(Flash(live));
 

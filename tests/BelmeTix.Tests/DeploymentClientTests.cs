@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using BRADEDEX.Deployment;
 using Xunit;
 
@@ -23,8 +24,9 @@ namespace BelmeTix.Tests
 
                 client.Update(false);
 
+                Assert.False(client.update_failed);
                 Assert.Equal(100, percent);
-                Assert.Equal(new[] { "APNList.xml", "BRADEDEX_Live.zip" }, Directory.GetFiles(Path.Combine(root, "firmware")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+                Assert.Equal(new[] { "APNList.xml", "BRADEDEX_Live.zip", "old.zip" }, Directory.GetFiles(Path.Combine(root, "firmware")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
                 Assert.Equal(server.Files["/BelmeTix/1.0/BRADEDEX_Live.zip"], File.ReadAllBytes(Path.Combine(root, "firmware", "BRADEDEX_Live.zip")));
                 Assert.Equal(DeploymentClient.returnvalues.NO_UPDATE_AVAILABLE, client.Check_Updates());
             }
@@ -34,10 +36,37 @@ namespace BelmeTix.Tests
         public void Reports_a_release_server_it_cannot_use()
         {
             string root = TestSupport.NewDirectory();
-            Assert.Equal(DeploymentClient.returnvalues.FILE_NOT_FOUND, new DeploymentClient("BelmeTix", "http://localhost:" + TestSupport.FreePort(), root).Check_Updates());
+            DeploymentClient offline = new DeploymentClient("BelmeTix", "http://localhost:" + TestSupport.FreePort(), root);
+            Assert.Equal(DeploymentClient.returnvalues.FILE_NOT_FOUND, offline.Check_Updates());
+            ManualResetEvent complete = new ManualResetEvent(false);
+            offline.UpdateComplete += delegate { complete.Set(); };
+            offline.UpdateAsync(false);
+            Assert.True(complete.WaitOne(10000) && offline.update_failed);
             using (ReleaseServer server = new ReleaseServer())
             {
                 Assert.Equal(DeploymentClient.returnvalues.FILE_NOT_FOUND, new DeploymentClient("OtherProduct", server.Url, root).Check_Updates());
+            }
+        }
+
+        [Fact]
+        public void Installs_new_files_on_self_update_and_reports_files_it_cannot_install()
+        {
+            using (ReleaseServer server = new ReleaseServer())
+            {
+                string root = TestSupport.NewDirectory();
+                DeploymentClient client = new DeploymentClient("BelmeTix", server.Url, root);
+                client.Update(true);
+                Assert.False(client.update_failed);
+                Assert.Equal(DeploymentClient.returnvalues.NO_UPDATE_AVAILABLE, client.Check_Updates());
+
+                // the package changes on its way, the APN list is missing
+                server.Files["/BelmeTix/1.0/BRADEDEX_Live.zip"] = server.Files["/BelmeTix/1.0/BRADEDEX_Live.zip"].Concat(new byte[1]).ToArray();
+                server.Files.Remove("/BelmeTix/1.0/APNList.xml");
+                root = TestSupport.NewDirectory();
+                client = new DeploymentClient("BelmeTix", server.Url, root);
+                client.Update(false);
+                Assert.True(client.update_failed);
+                Assert.Empty(Directory.GetFiles(Path.Combine(root, "firmware")));
             }
         }
 
