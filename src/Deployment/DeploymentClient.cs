@@ -58,7 +58,7 @@ namespace BRADEDEX.Deployment
             get { return _b_restart_application; }
         }
         /// <summary>
-        /// Gibt den Wert wider, ob beim letzten Update eine Datei nicht installiert werden konnte.
+        /// Gibt den Wert wider, ob das letzte Update fehlgeschlagen ist (Server nicht erreichbar oder eine Datei nicht installiert).
         /// </summary>
         public bool update_failed
         {
