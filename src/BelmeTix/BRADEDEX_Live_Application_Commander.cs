@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 
+using BRADEDEX.Devices;
 using BRADEDEX.WinUSB;
 
 namespace BelmeTix
@@ -11,8 +12,6 @@ namespace BelmeTix
     class BRADEDEX_Live_Application_Commander : USBCommander
     {
         private const string WINUSB_DEVICE_GUID_APPLICATION = "8a3c1f52-7d4e-4b9a-a6f0-2e5b9c7d1a43";
-        private const byte   REQUEST_TYPE_SEND              = 64;
-        private const byte   REQUEST_TYPE_RECEIVE           = 128 + 64;
         private const ushort FRAME_LENGTH                   = 5 + 255;
 
         /// <summary>
@@ -56,8 +55,8 @@ namespace BelmeTix
         public byte[] SendCommand(byte command, byte[] data)
         {
             byte[] received = new byte[FRAME_LENGTH];
-            if (!this.SendDataViaControlTransferToDevice(REQUEST_TYPE_SEND, command, 0, 0, data)) return null;
-            if (!this.ReceiveDataViaControlTransferFromDevice(ref received, REQUEST_TYPE_RECEIVE, command, 0, 0, FRAME_LENGTH)) return null;
+            if (!this.SendDataViaControlTransferToDevice((byte)REQUEST_TYPE.SEND, command, 0, 0, data)) return null;
+            if (!this.ReceiveDataViaControlTransferFromDevice(ref received, (byte)REQUEST_TYPE.RECEIVE, command, 0, 0, FRAME_LENGTH)) return null;
             return received;
         }
     }

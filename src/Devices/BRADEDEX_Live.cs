@@ -184,12 +184,12 @@ namespace BRADEDEX.Devices
             /// <param name="e"></param>
             private void bgwDoErase(object sender, DoWorkEventArgs e)
             {
-                bool result = this.EraseMemory(0x10B0, 0x17FF);
+                bool result = this.EraseMemory((int)MEMORY_ADDRESS.BEGIN_FLASH, (int)MEMORY_ADDRESS.END_FLASH);
 
                 if (result)
                 {
-                    this.bgw_worker.ReportProgress(100 * (0x17FF - 0x10B0) / 59886);
-                    result = this.EraseMemory(0x1960, 0xFBFF);
+                    this.bgw_worker.ReportProgress(100 * (MEMORY_ADDRESS.END_FLASH - MEMORY_ADDRESS.BEGIN_FLASH) / 59886);
+                    result = this.EraseMemory((int)MEMORY_ADDRESS.BEGIN_FLASH2, (int)MEMORY_ADDRESS.END_FLASH2);
                 }
                 if (result) this.bgw_worker.ReportProgress(100);
 
@@ -374,10 +374,10 @@ namespace BRADEDEX.Devices
                     }
 
 
-                    if (startAddress == 0x10b0)
+                    if (startAddress == (int)MEMORY_ADDRESS.BEGIN_FLASH)
                         bgw_worker.ReportProgress(100*(eraseEnd-startAddress+1)/59886);
                     else
-                        bgw_worker.ReportProgress(100*(eraseEnd-startAddress+1+0x17FF-0x10B0)/59886);
+                        bgw_worker.ReportProgress(100*(eraseEnd-startAddress+1+(MEMORY_ADDRESS.END_FLASH-MEMORY_ADDRESS.BEGIN_FLASH))/59886);
 
                     eraseEnd++;
 
@@ -402,7 +402,7 @@ namespace BRADEDEX.Devices
 
                 do
                 {
-                    if ((byte)COMMAND.VERIFY == command && currentBlock.memory_Address >= 0xFC00)
+                    if ((byte)COMMAND.VERIFY == command && currentBlock.memory_Address >= (int)MEMORY_ADDRESS.BEGIN_BOOTLOADER)
                         chunkResult = true;
                     else
                         chunkResult = false;
@@ -501,7 +501,7 @@ namespace BRADEDEX.Devices
             {
                 bool retVal = true;
   
-                byte[] received = new byte[128 * 256];
+                byte[] received = new byte[PAGESIZE_EEPROM * 256];
 
                 bool endofAPNsFound   = false;
                 bool endofMemoryFound = false;
