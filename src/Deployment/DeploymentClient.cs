@@ -156,7 +156,7 @@ namespace BRADEDEX.Deployment
             try
             {
                 //hash berechnen
-                string s_checksum = FileHasher.GetMD5Hash(s_FileName).ToString().ToUpper();
+                string s_checksum = FileHasher.GetMD5Hash(s_FileName).ToUpper();
                 Console.WriteLine("Md5 of " + s_FileName + " is: " + s_checksum);
                 if (String.Compare(s_checksum, s_Md5, true) == 0)
                 {

@@ -36,9 +36,8 @@ namespace BRADEDEX.Deployment
             set
             {
                 if (value == null) return;
-                RequiredFiles[] o_array = (RequiredFiles[])value;
                 listData.Clear();
-                foreach (RequiredFiles d in o_array)
+                foreach (RequiredFiles d in value)
                 {
                     listData.Add(d);
                 }

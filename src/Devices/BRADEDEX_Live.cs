@@ -310,7 +310,7 @@ namespace BRADEDEX.Devices
                         }
                     }
 
-                    set_apn_list = (set_apn_list == true) ? true : SetAPNs(new_apn_list); 
+                    set_apn_list = set_apn_list || SetAPNs(new_apn_list);
                 }
                 else
                 {
@@ -331,10 +331,9 @@ namespace BRADEDEX.Devices
             /// <param name="e"></param>
             private void bgw_Completed_SetAPNList(object sender, RunWorkerCompletedEventArgs e)
             {
-                String s = Thread.CurrentThread.ToString();
                 this.bgw_worker.RunWorkerCompleted -= this.bgw_worker_rwceh;
                 this.bgw_worker.DoWork             -= this.bgw_worker_dweh;
-                Console.WriteLine(s);
+                Console.WriteLine(Thread.CurrentThread.ToString());
                 if (null!=this.ProgressFinished_SettingAPN) this.ProgressFinished_SettingAPN(this, e);
             }
 
@@ -540,12 +539,12 @@ namespace BRADEDEX.Devices
                     }
 
                     Array.Copy(ret, DAT_INDEX, received, address, PAGESIZE_EEPROM);
-                    if (-1 < Array.IndexOf(ret, (byte)MEMORY_EOF))
+                    if (-1 < Array.IndexOf(ret, MEMORY_EOF))
                     {
                         endofAPNsFound = true;
                     }
 
-                    if (-1 < Array.IndexOf(ret, (byte)MEMORY_EMPTY))
+                    if (-1 < Array.IndexOf(ret, MEMORY_EMPTY))
                     {
                         endofMemoryFound = true;
                     }
@@ -556,7 +555,7 @@ namespace BRADEDEX.Devices
                 if(retVal)
                 {
                     _apn_list.Clear();
-                    int endofAPN = Array.IndexOf(received, (byte)MEMORY_EOF);
+                    int endofAPN = Array.IndexOf(received, MEMORY_EOF);
                     retVal = retVal && ExtractAPNsFromByteArray(received, endofAPN);
                 }
 
@@ -611,7 +610,7 @@ namespace BRADEDEX.Devices
                     dummy += APN.ByteArrayLength;
                 }
 
-                buffer[dummy] = (byte)MEMORY_EOF;
+                buffer[dummy] = MEMORY_EOF;
 
                 for (int i = 0; (i * PAGESIZE_EEPROM) < buffer.Length & result; i++)
                 {

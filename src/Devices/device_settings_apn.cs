@@ -242,7 +242,7 @@ namespace BRADEDEX.Devices
                 {
                     dtc = (XML_APNList)xml_dtc.Deserialize(tr);
                 }
-                if (Convert.ToInt32(dtc.fileversion) >= 4)
+                if (dtc.fileversion >= 4)
                 {
                     foreach (XML_APN apn in dtc.list)
                     {
