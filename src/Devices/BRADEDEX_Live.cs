@@ -603,14 +603,14 @@ namespace BRADEDEX.Devices
 
                 byte[] buffer = new byte[length];
 
-                int dummy = 0;
+                int position = 0;
                 foreach (SETTINGS_APN APN in APNs)
                 {
-                    Array.Copy(APN.GetByteArray(), 0, buffer, dummy, APN.ByteArrayLength);
-                    dummy += APN.ByteArrayLength;
+                    Array.Copy(APN.GetByteArray(), 0, buffer, position, APN.ByteArrayLength);
+                    position += APN.ByteArrayLength;
                 }
 
-                buffer[dummy] = MEMORY_EOF;
+                buffer[position] = MEMORY_EOF;
 
                 for (int i = 0; (i * PAGESIZE_EEPROM) < buffer.Length & result; i++)
                 {

@@ -52,7 +52,7 @@ namespace BRADEDEX.Devices
         [XmlElement("PLMN")]
         public string PLMN;
         [XmlElement("Provider")]
-        public string Povider;
+        public string Provider;
         [XmlElement("Username")]
         public string Username;
         [XmlElement("Password")]
@@ -236,17 +236,17 @@ namespace BRADEDEX.Devices
 
             try
             {
-                XML_APNList dtc = new XML_APNList();
-                XmlSerializer xml_dtc = new XmlSerializer(dtc.GetType());
+                XML_APNList apnlist = new XML_APNList();
+                XmlSerializer xml_s = new XmlSerializer(apnlist.GetType());
                 using (TextReader tr = new StreamReader(Filename))
                 {
-                    dtc = (XML_APNList)xml_dtc.Deserialize(tr);
+                    apnlist = (XML_APNList)xml_s.Deserialize(tr);
                 }
-                if (dtc.fileversion >= 4)
+                if (apnlist.fileversion >= 4)
                 {
-                    foreach (XML_APN apn in dtc.list)
+                    foreach (XML_APN apn in apnlist.list)
                     {
-                        result.Add(new SETTINGS_APN(apn.PLMN, apn.Povider, apn.Username, apn.Password, apn.Authenticationtype));
+                        result.Add(new SETTINGS_APN(apn.PLMN, apn.Provider, apn.Username, apn.Password, apn.Authenticationtype));
                     }
                 }
             }
